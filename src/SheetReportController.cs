@@ -120,7 +120,7 @@ namespace SheetReport {
 		/// database connection.
 		/// </summary>
 		protected virtual DBSheetReportDataSource CreateDBSheetReportDataSource(XmlDocument xmlDoc) {
-			return new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), xmlDoc, new RetargetContext(), (AlraLio.Localization.IResourceBundle)ATSIICore.Report.ResourceBundleSheetReport.GetResourceBundle());
+			return new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), xmlDoc, new RetargetContext(), (AlraLio.Localization.IResourceBundle)ResourceBundleSheetReport.GetResourceBundle());
 		}
 		protected override void Close() {
 			m_controllerOptions.Close();
