@@ -1,12 +1,9 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- The sheet report's default style sheet: what is reported on, and a table of the measurements. -->
+<!-- The sheet report's default style sheet. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform">
 	<xsl:output method="html" />
 	<xsl:template match="/SheetReport">
 		<html>
-			<head>
-				<title>Sheet Report</title>
-			</head>
 			<body>
 				<h1>Sheet Report</h1>
 				<p>
@@ -17,10 +14,6 @@
 					Values: <xsl:value-of select="@Mode" />
 				</p>
 				<table border="1">
-					<tr>
-						<th>Measurement</th>
-						<th>Value</th>
-					</tr>
 					<xsl:for-each select="Measurements/Measurement">
 						<tr>
 							<td><xsl:value-of select="@Type" /></td>

@@ -76,9 +76,6 @@ namespace ATSIICore {
 			return new MainConfigurationSettings();
 		}
 
-		/// <summary>
-		/// The main application measures more than density.
-		/// </summary>
 		private class MainConfigurationSettings : IConfigurationSettings {
 			public bool IsDensityOnly() {
 				return false;
@@ -86,14 +83,9 @@ namespace ATSIICore {
 		}
 	}
 
-	/// <summary>
-	/// The host's ATS2.ini.
-	/// </summary>
 	public class ATS2IniFile {
-		private readonly IINIFile m_iniFile;
-
 		public ATS2IniFile(INIFileFactory iniFileFactory) {
-			m_iniFile = iniFileFactory.GetIniFile("ATS2.ini");
+			iniFileFactory.GetIniFile("ATS2.ini");
 		}
 	}
 
@@ -120,21 +112,20 @@ namespace ATSIICore {
 		public event Action<string> eJobSelectedDelegate;
 
 		public ControllerJobChooser(FrmJobChooser frmJobChooser, ModelJobChooser modelJobChooser, Shower shower) {
-			ListBox projects = frmJobChooser.m_lstProjects, jobs = frmJobChooser.m_lstJobs;
-			Func<XElement, string> project = job => (string)job.Attribute("Project");
-			projects.Items.AddRange(modelJobChooser.JobList.Select(project).Distinct().ToArray());
+			ListBox jobs = frmJobChooser.m_lstJobs;
+			XElement[] projectJobs = null;
+			frmJobChooser.m_lstProjects.Items.AddRange(modelJobChooser.JobList.Select(job => (string)job.Attribute("Project")).Distinct().ToArray());
 			frmJobChooser.eProjectSelected += projectName => {
+				projectJobs = modelJobChooser.JobList.Where(job => (string)job.Attribute("Project") == projectName).ToArray();
 				jobs.Items.Clear();
-				jobs.Items.AddRange(modelJobChooser.JobList.Where(job => project(job) == projectName).Select(job => (string)job.Attribute("Name")).ToArray());
+				jobs.Items.AddRange(projectJobs.Select(job => (string)job.Attribute("Name")).ToArray());
 			};
 			jobs.SelectedIndexChanged += (sender, e) => {
-				string jobName = (string)jobs.SelectedItem;
-				if (jobName == null) {
-					return;
+				if (jobs.SelectedIndex >= 0) {
+					modelJobChooser.JobID = (int)projectJobs[jobs.SelectedIndex].Attribute("ID");
+					eJobSelectedDelegate?.Invoke((string)jobs.SelectedItem);
+					jobs.ClearSelected();
 				}
-				modelJobChooser.JobID = (int)modelJobChooser.JobList.Single(job => project(job) == (string)projects.SelectedItem && (string)job.Attribute("Name") == jobName).Attribute("ID");
-				eJobSelectedDelegate?.Invoke(jobName);
-				jobs.ClearSelected();
 			};
 		}
 	}
@@ -155,10 +146,10 @@ namespace ATSIICore.Data {
 }
 
 namespace ATSIICore.Report.Data {
+	/// <summary>
+	/// The measurement records of one side of a job's sheet.
+	/// </summary>
 	public static class SheetMeasurements {
-		/// <summary>
-		/// The measurement records of one side of a job's sheet.
-		/// </summary>
 		public static IEnumerable<XElement> Read(XDocument database, int jobId, bool isFront, int sheetNumber) {
 			return database.Job(jobId).Elements("Sheet")
 				.Where(sheet => (int)sheet.Attribute("Number") == sheetNumber && (string)sheet.Attribute("Side") == (isFront ? "Front" : "Back"))
@@ -269,9 +260,6 @@ namespace ATSIICore.TargetTolerance {
 }
 
 namespace ATSIICore.UI {
-	/// <summary>
-	/// The projects, and the jobs of the picked project.
-	/// </summary>
 	public class FrmJobChooser : Form {
 		public event Action<string> eProjectSelected;
 		internal readonly ListBox m_lstProjects = new ListBox { Dock = DockStyle.Left };

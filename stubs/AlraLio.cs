@@ -25,9 +25,6 @@ namespace AlraLio.Localization {
 }
 
 namespace AlraLio.Collections {
-	/// <summary>
-	/// A set of values.
-	/// </summary>
 	public class Set : HashSet<object> {
 	}
 }
@@ -35,7 +32,7 @@ namespace AlraLio.Collections {
 namespace AlraLio.Utility {
 	public static class FileFinder {
 		/// <summary>
-		/// The folder the report style sheets are copied to: the program's own.
+		/// The program's own folder, where the style sheets are.
 		/// </summary>
 		public static string GetReportStylesFullPath() {
 			return AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
@@ -56,32 +53,19 @@ namespace AlraLio.Utility.IniFile {
 		void SetIniValue(string section, string key, string value);
 	}
 
-	/// <summary>
-	/// The folder of the INI files: ATSII_HOME for every kind of application.
-	/// </summary>
 	public class FileLocationHelper {
 		public FileLocationHelper(bool isBelrero, bool isCapricorn, bool isDensityOnly) {
-		}
-
-		internal string Folder {
-			get { return FileFinder.GetHome(); }
 		}
 	}
 
 	public class INIFileFactory {
-		private readonly FileLocationHelper m_fileLocationHelper;
-
 		public INIFileFactory(FileLocationHelper fileLocationHelper) {
-			m_fileLocationHelper = fileLocationHelper;
 		}
 
 		public IINIFile GetIniFile(string fileName) {
-			return new INIFile(Path.Combine(m_fileLocationHelper.Folder, fileName));
+			return new INIFile(Path.Combine(FileFinder.GetHome(), fileName));
 		}
 
-		/// <summary>
-		/// An INI file of [section] and key=value lines.
-		/// </summary>
 		private class INIFile : IINIFile {
 			private readonly string m_path;
 

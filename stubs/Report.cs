@@ -1,8 +1,8 @@
-// Stand-in for the report parts of ATSIICore: the report base, the sheet report's generator, data source
-// and options dialog.
+// Stand-in for the report parts of ATSIICore: the report base, the sheet report's generator and options dialog.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
@@ -51,10 +51,7 @@ namespace ATSIICore.Report {
 		/// xdg-open, so it is started by name.
 		/// </summary>
 		protected void LaunchReport() {
-			if (m_strReportFilename == null) {
-				return;
-			}
-			if (GetOpenFileInBrowserFromIniFile()) {
+			if (m_strReportFilename != null && GetOpenFileInBrowserFromIniFile()) {
 				Process.Start("xdg-open", "\"" + m_strReportFilename + "\"");
 			}
 			m_strReportFilename = null;
@@ -125,7 +122,7 @@ namespace ATSIICore.SheetReport {
 		}
 
 		/// <summary>
-		/// The sheet side's measurements of the given kinds: actual values in actual mode, else target values.
+		/// The sheet side's measurements of the given kinds: actual or target values.
 		/// </summary>
 		public XmlElement Generate(int jobId, bool isFront, int sheetNumber, Set attributes, bool actualMode) {
 			XmlElement measurements = m_xmlDoc.CreateElement("Measurements");
@@ -168,11 +165,7 @@ namespace ATSIICore.SheetReport {
 			}
 			try {
 				Set selected = new Set();
-				foreach (KeyValuePair<EAttributeType, bool> attribute in attributes) {
-					if (attribute.Value) {
-						selected.Add(attribute.Key);
-					}
-				}
+				selected.UnionWith(attributes.Where(attribute => attribute.Value).Select(attribute => (object)attribute.Key));
 				XmlDocument xmlDoc = m_xmlBuilder.Build(jobId, jobName, projectName, sheetNumber, isPerfectingFront, actualMode, selected, m_resourceBundle);
 				ReportFileName = m_reportGenerator.Generate(xmlDoc, xslFileSpec);
 			} catch (Exception ex) {
@@ -205,11 +198,8 @@ namespace ATSIICore.SheetReport.SheetReportOptions {
 
 		public void ReInit(int jobId, bool isJobPerfecting) {
 			m_dlg.Sheets.Items.Clear();
-			foreach (int sheetNumber in m_model.OKSheets.GetOKSheetNumbers(jobId)) {
-				m_dlg.Sheets.Items.Add(sheetNumber);
-			}
-			m_dlg.OkButton.Enabled = m_dlg.Sheets.Items.Count > 0;
-			m_dlg.Sheets.SelectedIndex = m_dlg.Sheets.Items.Count > 0 ? 0 : -1;
+			m_dlg.Sheets.Items.AddRange(m_model.OKSheets.GetOKSheetNumbers(jobId).Cast<object>().ToArray());
+			m_dlg.Sheets.SelectedIndex = 0;
 			m_dlg.Side.Visible = isJobPerfecting;
 			m_dlg.Side.SelectedIndex = 0;
 			m_dlg.Attributes.Items.Clear();
@@ -269,7 +259,7 @@ namespace ATSIICore.SheetReport.SheetReportOptions.UI {
 	}
 
 	public class DlgSheetReportOptions : Form, IDlgSheetReportOptions, ISheetReportOptionsView {
-		public ListBox Sheets { get; } = new ListBox { Height = 60 };
+		public ListBox Sheets { get; } = new ListBox();
 		public ListBox Side { get; } = new ListBox { Height = 40, Items = { "Front", "Back" } };
 		public CheckBox ActualModeBox { get; } = new CheckBox { Text = "Actual values", AutoSize = true };
 		public CheckedListBox Attributes { get; } = new CheckedListBox { Width = 330, Height = 200, CheckOnClick = true };
@@ -280,7 +270,6 @@ namespace ATSIICore.SheetReport.SheetReportOptions.UI {
 		public DlgSheetReportOptions(bool showAttributes) {
 			Text = "Sheet Report Options";
 			AutoSize = true;
-			Attributes.Visible = showAttributes;
 			FlowLayoutPanel panel = new FlowLayoutPanel { FlowDirection = FlowDirection.TopDown, AutoSize = true };
 			panel.Controls.AddRange(new Control[] { Sheets, Side, ActualModeBox, Attributes, DensityOnlyAttributes, OpenFileInBrowserBox, OkButton });
 			Controls.Add(panel);
