@@ -67,6 +67,7 @@ public class SheetReportTests {
 		}, () => message = BoxText());
 		Assert.Equal("Successfully Generated Report For:\n\n        SheetNumber:  2\n        Perfecting Side:  Bottom", message);
 		string report = File.ReadAllText(Directory.GetFiles(m_home + "Reports").Single());
+		Assert.Contains("Project: Acme<br>", report);
 		Assert.Contains("Job: Brochure<br>", report);
 		Assert.Contains("1.50</td>", report);
 		Assert.DoesNotContain("OverPrint", report);
@@ -79,7 +80,10 @@ public class SheetReportTests {
 		File.WriteAllText(m_home + "SheetReport.ini", "[Report]\n" + iniLine);
 		File.WriteAllText(m_home + "ATSII.xml", File.ReadAllText(m_home + "ATSII.xml").Replace("\"Flyer\"", "\"Flyer\"" + jobAttribute));
 		string title = null;
-		RunReport(() => Pick("Acme", "Flyer"), () => Top<DlgSheetReportOptions>().OkButton.PerformClick(), () => title = Top<Form>().Text);
+		RunReport(() => Pick("Acme", "Flyer"), () => Top<DlgSheetReportOptions>().OkButton.PerformClick(), () => {
+			title = Top<Form>().Text;
+			Top<Form>().Close();
+		}, () => Top<FrmJobChooser>());
 		Assert.Equal("Error", title);
 		Assert.False(Directory.Exists(m_home + "Reports"));
 	}
