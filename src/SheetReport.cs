@@ -58,7 +58,7 @@ namespace SheetReport {
                 DlgSheetReportOptions dlgOptions = new DlgSheetReportOptions(true);
                 // The options dialog owns the wait dialog, which is also used for result popups
                 // and error boxes and is handed to the job locker.
-                ShowerWaitDialog shower2 = new ShowerWaitDialog(dlgOptions);
+                ShowerWaitDialog showerWaitDialog = new ShowerWaitDialog(dlgOptions);
                 // The options dialog is cast to its view interface so the controller only depends
                 // on IDlgSheetReportOptions.
                 ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController controllerOptions = new ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController(modelOptions, (IDlgSheetReportOptions)dlgOptions);
@@ -72,13 +72,13 @@ namespace SheetReport {
                 IJobDataSource jobDataSource = jobDataSourceFactory.CreateJobDataSource();
                 // The locker shares the data source that the report generator uses, so both see
                 // the same job records.
-                IJobLocker locker = new JobLocker(jobDataSource, shower2);
+                IJobLocker locker = new JobLocker(jobDataSource, showerWaitDialog);
                 IResourceBundle resourceBundle = new ResourceBundleATSIICore();
                 ISheetReportXmlBuilder xmlBuilder = new SheetReportXmlBuilder();
                 SheetReportGenerator sheetReportGenerator = new SheetReportGenerator((IReportGenerator)generator, jobDataSource, locker, xmlBuilder, resourceBundle);
                 // The controller subscribes to every form and dialog event in its constructor, so
                 // it must be built after all of them exist.
-                SheetReportController sheetReportController = new SheetReportController(frmJobChooser, dlgOptions, controllerJobChooser, controllerOptions, model, perfecting, reportDensityOnlyController, shower2, sheetReportGenerator, FileFinder.GetReportStylesFullPath(), iniFileFactory);
+                SheetReportController sheetReportController = new SheetReportController(frmJobChooser, dlgOptions, controllerJobChooser, controllerOptions, model, perfecting, reportDensityOnlyController, showerWaitDialog, sheetReportGenerator, FileFinder.GetReportStylesFullPath(), iniFileFactory);
 
                 sheetReportController.Run();
             } catch (Exception ex) {

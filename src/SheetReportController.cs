@@ -111,8 +111,8 @@ namespace SheetReport {
 		}
 
 
-		private void OnProjectSelected(string strJobName) {
-			m_model.ProjectNameSelected = strJobName;			
+		private void OnProjectSelected(string strProjectName) {
+			m_model.ProjectNameSelected = strProjectName;			
 		}
 		
 		/// <summary>
