@@ -59,9 +59,8 @@ namespace SheetReport {
                 // The options dialog owns the wait dialog, which is also used for result popups
                 // and error boxes and is handed to the job locker.
                 ShowerWaitDialog showerWaitDialog = new ShowerWaitDialog(dlgOptions);
-                // The options dialog is cast to its view interface so the controller only depends
-                // on IDlgSheetReportOptions.
-                ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController controllerOptions = new ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController(modelOptions, (IDlgSheetReportOptions)dlgOptions);
+                // The options controller only depends on the dialog's IDlgSheetReportOptions view.
+                ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController controllerOptions = new ATSIICore.SheetReport.SheetReportOptions.SheetReportOptionsController(modelOptions, dlgOptions);
                 SheetReportModel model = new SheetReportModel(modelJobChooser, modelOptions);
                 JobDataSourceFactory jobDataSourceFactory = new JobDataSourceFactory();
                 IPerfecting perfecting = jobDataSourceFactory.CreatePerfectingDataSource();
@@ -75,7 +74,7 @@ namespace SheetReport {
                 IJobLocker locker = new JobLocker(jobDataSource, showerWaitDialog);
                 IResourceBundle resourceBundle = new ResourceBundleATSIICore();
                 ISheetReportXmlBuilder xmlBuilder = new SheetReportXmlBuilder();
-                SheetReportGenerator sheetReportGenerator = new SheetReportGenerator((IReportGenerator)generator, jobDataSource, locker, xmlBuilder, resourceBundle);
+                SheetReportGenerator sheetReportGenerator = new SheetReportGenerator(generator, jobDataSource, locker, xmlBuilder, resourceBundle);
                 // The controller subscribes to every form and dialog event in its constructor, so
                 // it must be built after all of them exist.
                 SheetReportController sheetReportController = new SheetReportController(frmJobChooser, dlgOptions, controllerJobChooser, controllerOptions, model, perfecting, reportDensityOnlyController, showerWaitDialog, sheetReportGenerator, FileFinder.GetReportStylesFullPath(), iniFileFactory);

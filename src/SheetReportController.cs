@@ -120,7 +120,7 @@ namespace SheetReport {
 		/// database connection.
 		/// </summary>
 		protected virtual DBSheetReportDataSource CreateDBSheetReportDataSource(XmlDocument xmlDoc) {
-			return new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), xmlDoc, new RetargetContext(), (AlraLio.Localization.IResourceBundle)ResourceBundleSheetReport.GetResourceBundle());
+			return new DBSheetReportDataSource(ATSIIAppsHelper.GetSqlConnection(), xmlDoc, new RetargetContext(), ResourceBundleSheetReport.GetResourceBundle());
 		}
 		protected override void Close() {
 			m_controllerOptions.Close();
@@ -133,7 +133,7 @@ namespace SheetReport {
         /// </summary>
         private void OnGenerateReportClicked(object sender, EventArgs e) {
 			string strXSLTFilePath = _reportsDirectory + @"\SheetReport.xsl";
-			string strXSLFileSpec = ((AlraLio.Utility.IniFile.IINIFile)m_reportIniFile).GetIniValue("Report", "XSLFileSpec", strXSLTFilePath);
+			string strXSLFileSpec = m_reportIniFile.GetIniValue("Report", "XSLFileSpec", strXSLTFilePath);
 
 			// true is passed as the final argument to Generate on every call from here.
 			m_generator.Generate(m_model.JobID,
